@@ -96,7 +96,7 @@ namespace CLSCLientLibrary
             String response = Encoding.UTF8.GetString(responseData);
             var status = GetStatus(response);
 
-            CLSLogger.LogMessage(MessageType.Info, "Response from Cloud Logging Service: ", response);
+            CLSLogger.LogMessage(MessageType.Info, "Response from Cloud Logging Service: {0}", response);
             InvokeResponseCallBack(status);
         }
 
@@ -117,7 +117,7 @@ namespace CLSCLientLibrary
         {
             // Success is recognised only by this phrase anywhere in the body, case-insensitively;
             // any other response counts as Failed.
-            return response.ToUpper().Contains("STATUS TRACKING SUCCEEDED") ? Status.Success : Status.Failed;
+            return response.ToUpper().Contains("STATUS TRACKING SUCCEEDED") ? Status.Succeeded : Status.Failed;
         }
     }
 }
