@@ -141,8 +141,8 @@ namespace CLSCLientLibrary
 
             try
             {
-                // basicPayload goes into every request. allPayLoads holds only the extra chunks,
-                // so an empty list means nothing is sent.
+                // basicPayload goes into every request. allPayLoads holds only the extra chunks;
+                // with no additional data it holds one empty chunk, so the basic fields go alone.
                 var allPayLoads = GetPayloads(scenario, message, type, basicLogData, additionalLogData, out basicPayload);
 
                 Status summaryStatus = Status.Succeeded;
@@ -160,9 +160,9 @@ namespace CLSCLientLibrary
                     CLSLogger.LogDebugMessage("Incremental Payload to be sent: {0}", GetUrlDecodedMessage(incrementalPayload));
                     // Each request is self-contained: basic fields plus one chunk, joined with a
                     // single '&'.
-                    string payload = basicPayload.Trim('&') + '&' + incrementalPayload.Trim('&');
+                    string payload = (basicPayload + incrementalPayload).Trim('&');
                     incrementalPayloadList.Add(payload);
-                    fullPayloadBuilder.Append('&' + incrementalPayload.Trim('&'));                    
+                    fullPayloadBuilder.Append(('&' + incrementalPayload).TrimEnd('&'));                    
 
                     // Send errors are caught per chunk, so one failed chunk does not stop the
                     // later ones. The summary becomes Failed if any chunk fails.
@@ -257,8 +257,7 @@ namespace CLSCLientLibrary
                 string basicPayload;
                 var incrementalPayloadListByClient = GetPayloads(scenario, message, type, basicLogData, additionalLogData, out basicPayload);
                 Status summaryStatus = Status.Succeeded;
-                // Counts outstanding chunks. The callback fires only when this reaches zero. With
-                // zero chunks nothing is sent and callBack is never invoked.
+                // Counts outstanding chunks. The callback fires only when this reaches zero.
                 int pendingPayloadCount = incrementalPayloadListByClient.Count;
                 // Guards against reporting the result more than once from the completion callback.
                 int resultReported = 0;
@@ -272,9 +271,9 @@ namespace CLSCLientLibrary
                 foreach (var incrementalPayload in incrementalPayloadListByClient)
                 {                    
                     CLSLogger.LogDebugMessage("Incremental Payload to be sent: {0}", GetUrlDecodedMessage(incrementalPayload));
-                    payload = basicPayload.Trim('&') + '&' + incrementalPayload.Trim('&');
+                    payload = (basicPayload + incrementalPayload).Trim('&');
                     incrementalPayloadList.Add(payload);
-                    fullPayloadBuilder.Append('&' + incrementalPayload.Trim('&'));
+                    fullPayloadBuilder.Append(('&' + incrementalPayload).TrimEnd('&'));
 
                     try
                     {                        
@@ -531,8 +530,9 @@ namespace CLSCLientLibrary
                 factDataBuilder.Append(itemDataBuilder);                
             }
             
-            // Flushes the last partial chunk. Empty additional data yields an empty list.
-            if(factDataBuilder.Length > 0)
+            // Flushes the last partial chunk. Empty additional data yields one empty chunk, so the
+            // basic payload is still sent once on its own.
+            if(factDataBuilder.Length > 0 || result.Count == 0)
             {
                 result.Add(factDataBuilder.ToString());
             }
