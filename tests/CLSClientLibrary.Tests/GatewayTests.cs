@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CLSCLientLibrary;
@@ -18,12 +17,7 @@ namespace CLSClientLibrary.Tests
             elements.Remove(leaveOut ?? "");
             string client = "";
             foreach (var element in elements) client += $"<{element.Key}>{element.Value}</{element.Key}>";
-            return "<Contexts>" + Context("default", "default", Service + "/logs") + "</Contexts><Client>" + client + "</Client>";
-        }
-
-        private static CLSCLientLibrary.Interface.ICloudLoggingService Create(string settings)
-        {
-            return CloudLoggerServiceFactory.GetLoggingService(Token, AppName.Qbdt, CLSCLientLibrary.AppContext.Support, Settings(settings));
+            return ServiceContexts + "<Client>" + client + "</Client>";
         }
 
         [Fact]
@@ -44,9 +38,8 @@ namespace CLSClientLibrary.Tests
             await StartStandIn();
             var service = Create(Client("not-base64", Service + "/gateway"));
             Assert.Equal(Status.Failed, service.LogSync("gw", MessageType.Info, new Dictionary<string, string>(), new Dictionary<string, string>()).CLSStatus);
-            var done = new TaskCompletionSource<CLSResponse>();
-            service.LogAsync("gw", MessageType.Info, new Dictionary<string, string>(), new Dictionary<string, string>(), r => done.SetResult(r));
-            Assert.Equal(Status.Failed, (await done.Task.WaitAsync(TimeSpan.FromSeconds(30))).CLSStatus);
+            var (response, _) = await Callback(callBack => service.LogAsync("gw", MessageType.Info, new Dictionary<string, string>(), new Dictionary<string, string>(), callBack));
+            Assert.Equal(Status.Failed, response.CLSStatus);
             Assert.Empty(StandIn.Received);
 
             service = Create(Client(Encrypt("k123"), Service + "/gateway", leaveOut: "RequestHeader"));

@@ -3,8 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
+using CLSCLientLibrary;
 using CLSCLientLibrary.Crypto;
+using CLSCLientLibrary.Interface;
 using LoggingService;
 using Xunit;
 
@@ -27,6 +30,25 @@ namespace CLSClientLibrary.Tests
             Uri address = await StandIn.StartAsync();
             WebRequest.DefaultWebProxy = new WebProxy(address);
             Service = "http://logging.standin.intuit.com:" + address.Port;
+        }
+
+        /// <summary>A default/default context pointing at the stand-in's /logs.</summary>
+        protected string ServiceContexts => "<Contexts>" + Context("default", "default", Service + "/logs") + "</Contexts>";
+
+        protected static ICloudLoggingService Create(string settingsBody, ICLSLogger logger = null)
+        {
+            return CloudLoggerServiceFactory.GetLoggingService(Token, AppName.Qbdt, CLSCLientLibrary.AppContext.Support, Settings(settingsBody), logger);
+        }
+
+        /// <summary>Runs an async log call, waits for its callback and counts the callback's calls.</summary>
+        protected static async Task<(CLSResponse Response, int Calls)> Callback(Action<Action<CLSResponse>> log)
+        {
+            int calls = 0;
+            var done = new TaskCompletionSource<CLSResponse>();
+            log(r => { Interlocked.Increment(ref calls); done.TrySetResult(r); });
+            var response = await done.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            await Task.Delay(300);
+            return (response, calls);
         }
 
         protected static string Context(string appname, string appcontext, string url)

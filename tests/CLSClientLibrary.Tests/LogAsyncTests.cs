@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using CLSCLientLibrary;
 using Xunit;
@@ -9,23 +7,11 @@ namespace CLSClientLibrary.Tests
 {
     public class LogAsyncTests : Harness
     {
-        private async Task<(CLSResponse, int)> LogAsync(Action<CLSCLientLibrary.Interface.ICloudLoggingService, Action<CLSResponse>> log)
-        {
-            string path = Settings("<Contexts>" + Context("default", "default", Service + "/logs") + "</Contexts>");
-            var service = CloudLoggerServiceFactory.GetLoggingService(Token, AppName.Qbdt, CLSCLientLibrary.AppContext.Support, path);
-            int calls = 0;
-            var done = new TaskCompletionSource<CLSResponse>();
-            log(service, r => { Interlocked.Increment(ref calls); done.TrySetResult(r); });
-            var response = await done.Task.WaitAsync(TimeSpan.FromSeconds(30));
-            await Task.Delay(300);
-            return (response, calls);
-        }
-
         [Fact]
         public async Task LogAsync_CallsBackOnceAfterTheLastChunk()
         {
             await StartStandIn();
-            var (response, calls) = await LogAsync((service, callBack) => service.LogAsync("scen", "async", MessageType.Info,
+            var (response, calls) = await Callback(callBack => Create(ServiceContexts).LogAsync("scen", "async", MessageType.Info,
                 new Dictionary<string, string>(),
                 new Dictionary<string, string> { { "a", new string('a', 2500) }, { "b", new string('b', 2500) } }, callBack));
 
@@ -39,7 +25,7 @@ namespace CLSClientLibrary.Tests
         public async Task LogAsync_NoAdditionalData_PostsBasicFieldsOnceAndCallsBack()
         {
             await StartStandIn();
-            var (response, calls) = await LogAsync((service, callBack) => service.LogAsync("async", MessageType.Info,
+            var (response, calls) = await Callback(callBack => Create(ServiceContexts).LogAsync("async", MessageType.Info,
                 new Dictionary<string, string> { { "a", "1" } }, new Dictionary<string, string>(), callBack));
 
             Assert.Equal(1, calls);

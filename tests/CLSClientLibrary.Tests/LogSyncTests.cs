@@ -10,17 +10,11 @@ namespace CLSClientLibrary.Tests
 {
     public class LogSyncTests : Harness
     {
-        private CLSCLientLibrary.Interface.ICloudLoggingService Create()
-        {
-            string path = Settings("<Contexts>" + Context("default", "default", Service + "/logs") + "</Contexts>");
-            return CloudLoggerServiceFactory.GetLoggingService(Token, AppName.Qbdt, CLSCLientLibrary.AppContext.Support, path);
-        }
-
         [Fact]
         public async Task LogSync_PostsBasicFieldsWithAdditionalData()
         {
             await StartStandIn();
-            var response = Create().LogSync("scen", "hello world", MessageType.Info,
+            var response = Create(ServiceContexts).LogSync("scen", "hello world", MessageType.Info,
                 new Dictionary<string, string> { { "version", "1.0" } },
                 new Dictionary<string, string> { { "step", "import" }, { "size", "a&b" } });
 
@@ -40,7 +34,7 @@ namespace CLSClientLibrary.Tests
         public async Task LogSync_NoAdditionalData_PostsBasicFieldsOnce()
         {
             await StartStandIn();
-            var response = Create().LogSync("alone", MessageType.Warning, new Dictionary<string, string> { { "a", "1" } }, new Dictionary<string, string>());
+            var response = Create(ServiceContexts).LogSync("alone", MessageType.Warning, new Dictionary<string, string> { { "a", "1" } }, new Dictionary<string, string>());
 
             Assert.Equal(Status.Succeeded, response.CLSStatus);
             var record = Assert.Single(StandIn.Received);
@@ -53,7 +47,7 @@ namespace CLSClientLibrary.Tests
         public async Task LogSync_SplitsLargeData_CutsOversizedItems_MovesOverflowingBasicEntries()
         {
             await StartStandIn();
-            var service = Create();
+            var service = Create(ServiceContexts);
             var response = service.LogSync("scen", "big", MessageType.Info, new Dictionary<string, string>(),
                 new Dictionary<string, string> { { "a", new string('a', 2000) }, { "b", new string('b', 2000) }, { "c", new string('c', 5000) } });
 
@@ -83,7 +77,7 @@ namespace CLSClientLibrary.Tests
         public async Task LogSync_RefusedOrUnreachableService_Fails()
         {
             await StartStandIn("--header", "X-Api-Key", "--value", "secret");
-            var service = Create();
+            var service = Create(ServiceContexts);
             var additional = new Dictionary<string, string> { { "step", "1" } };
             Assert.Equal(Status.Failed, service.LogSync("refused", MessageType.Info, new Dictionary<string, string>(), additional).CLSStatus);
             Assert.Single(StandIn.Received);
@@ -95,9 +89,8 @@ namespace CLSClientLibrary.Tests
             WebRequest.DefaultWebProxy = new WebProxy("127.0.0.1", freePort);
             Assert.Equal(Status.Failed, service.LogSync("unreachable", MessageType.Info, new Dictionary<string, string>(), additional).CLSStatus);
 
-            var done = new TaskCompletionSource<CLSResponse>();
-            service.LogAsync("unreachable", MessageType.Info, new Dictionary<string, string>(), additional, r => done.SetResult(r));
-            Assert.Equal(Status.Failed, (await done.Task.WaitAsync(System.TimeSpan.FromSeconds(30))).CLSStatus);
+            var (response, _) = await Callback(callBack => service.LogAsync("unreachable", MessageType.Info, new Dictionary<string, string>(), additional, callBack));
+            Assert.Equal(Status.Failed, response.CLSStatus);
         }
     }
 }

@@ -41,9 +41,8 @@ namespace CLSClientLibrary.Tests
         {
             await StartStandIn();
             var logger = new RecordingLogger();
-            string path = Settings("<Contexts>" + Context("default", "default", Service + "/logs") + "</Contexts>");
             string message = "logged " + Guid.NewGuid();
-            var service = CloudLoggerServiceFactory.GetLoggingService(Token, AppName.Qbdt, CLSCLientLibrary.AppContext.Support, path, logger);
+            var service = Create(ServiceContexts, logger);
             service.LogSync(message, MessageType.Info, new Dictionary<string, string>(), new Dictionary<string, string>());
 
             Assert.Contains("Started sync- Payload upload", logger.Messages);
