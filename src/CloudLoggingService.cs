@@ -304,8 +304,9 @@ namespace CLSCLientLibrary
                     {
                         var error = string.Format("Error Async- Payload upload. Details: {0}.", we);
                         CLSLogger.LogMessage(MessageType.Error, error);
-                        // A chunk that throws before sending still counts as finished. If it is
-                        // the last one, the caller gets Failed even if the other chunks succeeded.
+                        // A chunk that throws before sending still counts as finished and makes
+                        // the summary Failed, whichever chunk finishes last.
+                        summaryStatus = Status.Failed;
                         if (Interlocked.Decrement(ref pendingPayloadCount) == 0)
                         {
                             var finalPayload = GetUrlDecodedMessage(fullPayloadBuilder.ToString());
@@ -316,6 +317,7 @@ namespace CLSCLientLibrary
                     {
                         var error = string.Format("Request not sent. Details: {0}", ihe);
                         CLSLogger.LogMessage(MessageType.Error, error);
+                        summaryStatus = Status.Failed;
                         if (Interlocked.Decrement(ref pendingPayloadCount) == 0)
                         {
                             var finalPayload = GetUrlDecodedMessage(fullPayloadBuilder.ToString());
@@ -551,8 +553,8 @@ namespace CLSCLientLibrary
             var payload = factDataBuilder.ToString();
             // Keeps the first (4096 - basic length - 5) characters. For example, with basic 1000,
             // 3091 characters are kept, followed by "..." and an encoded closing quote. The cut
-            // can split a percent-encoded sequence.
-            var finalDataLength = (MaxHttpLimitInBytes - basicPayloadLength - 5);
+            // can split a percent-encoded sequence. A basic part longer than 4091 keeps none.
+            var finalDataLength = Math.Max(0, MaxHttpLimitInBytes - basicPayloadLength - 5);
             var truncatedPayload = string.Format("{0}...{1}&", payload.Substring(0, finalDataLength), GetUrlEncodedMessage(DoubleQuote));
             return truncatedPayload;
         }
@@ -605,7 +607,7 @@ namespace CLSCLientLibrary
             StringBuilder basicPayload = new StringBuilder();            
             basicPayload.AppendFormat(KeyValueFormat, AppName, DoubleQuote + m_appname + DoubleQuote);
             basicPayload.AppendFormat(KeyValueFormat, AppContext, DoubleQuote + m_appcontext + DoubleQuote);
-            basicPayload.AppendFormat(KeyValueFormat, "scenario", DoubleQuote + scenario + DoubleQuote);
+            basicPayload.AppendFormat(KeyValueFormat, "scenario", GetUrlEncodedMessage(DoubleQuote + scenario + DoubleQuote));
             basicPayload.AppendFormat(KeyValueFormat, "message", GetUrlEncodedMessage(DoubleQuote + message + DoubleQuote));
             basicPayload.AppendFormat(KeyValueFormat, "messagetype", DoubleQuote + type + DoubleQuote);
             basicPayload.AppendFormat(KeyValueFormat, "token", m_token);          
@@ -621,7 +623,7 @@ namespace CLSCLientLibrary
                 // later ones may still fit.
                 if (valueLength + data.Length < MaxHttpLimitInBytes)
                 {
-                    basicPayload.AppendFormat(data);
+                    basicPayload.Append(data);
                     valueLength = basicPayload.ToString().Length;
                 }
                 else

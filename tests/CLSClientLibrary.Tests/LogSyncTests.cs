@@ -71,6 +71,13 @@ namespace CLSClientLibrary.Tests
             var record = Assert.Single(StandIn.Received);
             Assert.Equal("\"" + new string('x', 3000) + "\"", record.Fields["x"]);
             Assert.EndsWith("...\"", record.Fields["y"]);
+
+            StandIn.Received.Clear();
+            response = service.LogSync("scen", new string('m', 5000), MessageType.Info, new Dictionary<string, string>(),
+                new Dictionary<string, string> { { "after", "1" } });
+
+            Assert.Equal(Status.Succeeded, response.CLSStatus);
+            Assert.Equal("\"" + new string('m', 5000) + "\"", Assert.Single(StandIn.Received).Fields["message"]);
         }
 
         [Fact]
