@@ -13,7 +13,6 @@ namespace CLSCLientLibrary
     {
         private const String Method = "POST";
 
-        private Action<Status> m_responseCallBack;
         protected Configuration m_configuration;
 
         protected CLSWebRequest(Configuration configuration)
@@ -22,13 +21,11 @@ namespace CLSCLientLibrary
         }
 
         /// <summary>
-        /// The callback is stored on the instance, so a second async send replaces the callback of
-        /// any post still in flight.
+        /// The callback travels with its post, so posts in flight at once each report to their own.
         /// </summary>
         public void SendDataAsync(Uri url, String data, Action<Status> responseCallBack)
         {
-            m_responseCallBack = responseCallBack;
-			SendToCloudLoggingServiceAsync(url, data);
+			SendToCloudLoggingServiceAsync(url, data, responseCallBack);
         }
 
         public Status SendDataSync(Uri url, String data)
@@ -58,7 +55,7 @@ namespace CLSCLientLibrary
             }
         }
 
-        private void SendToCloudLoggingServiceAsync(Uri url, String data)
+        private void SendToCloudLoggingServiceAsync(Uri url, String data, Action<Status> responseCallBack)
         {
             using (WebClient webClient = new WebClient())
             {
@@ -71,7 +68,7 @@ namespace CLSCLientLibrary
                 byte[] dataToSend = Encoding.ASCII.GetBytes(data);
                 // The client is disposed once the upload starts, but the completed event still
                 // raises on this handler.
-                webClient.UploadDataAsync(url, Method, dataToSend);
+                webClient.UploadDataAsync(url, Method, dataToSend, responseCallBack);
             }
         }
 
@@ -80,7 +77,7 @@ namespace CLSCLientLibrary
             if (null != e.Error)
             {
                 CLSLogger.LogMessage(MessageType.Error, "Cloud Logging Service post message returned an error: " + e.Error);
-                InvokeResponseCallBackFailure();
+                InvokeResponseCallBackFailure((Action<Status>)e.UserState);
                 return;
             }
 
@@ -97,27 +94,27 @@ namespace CLSCLientLibrary
             var status = GetStatus(response);
 
             CLSLogger.LogMessage(MessageType.Info, "Response from Cloud Logging Service: {0}", response);
-            InvokeResponseCallBack(status);
+            InvokeResponseCallBack((Action<Status>)e.UserState, status);
         }
 
-        private void InvokeResponseCallBack(Status status)
+        private void InvokeResponseCallBack(Action<Status> responseCallBack, Status status)
         {
-            if (null != m_responseCallBack)
+            if (null != responseCallBack)
             {
-                m_responseCallBack(status);
+                responseCallBack(status);
             }
         }
 
-        private void InvokeResponseCallBackFailure()
+        private void InvokeResponseCallBackFailure(Action<Status> responseCallBack)
         {
-            InvokeResponseCallBack(Status.Failed);
+            InvokeResponseCallBack(responseCallBack, Status.Failed);
         }
 
         private Status GetStatus(String response)
         {
             // Success is recognised only by this phrase anywhere in the body, case-insensitively;
             // any other response counts as Failed.
-            return response.ToUpper().Contains("STATUS TRACKING SUCCEEDED") ? Status.Succeeded : Status.Failed;
+            return response.ToUpperInvariant().Contains("STATUS TRACKING SUCCEEDED") ? Status.Succeeded : Status.Failed;
         }
     }
 }
