@@ -611,7 +611,7 @@ namespace CLSCLientLibrary
             basicPayload.AppendFormat(KeyValueFormat, "message", GetUrlEncodedMessage(DoubleQuote + message + DoubleQuote));
             basicPayload.AppendFormat(KeyValueFormat, "messagetype", DoubleQuote + type + DoubleQuote);
             basicPayload.AppendFormat(KeyValueFormat, "token", m_token);          
-            basicPayload.AppendFormat(KeyValueFormat, "tid", DoubleQuote + GetTranstionId() + DoubleQuote);
+            basicPayload.AppendFormat(KeyValueFormat, "tid", DoubleQuote + GetTransactionId() + DoubleQuote);
             
             var valueLength = basicPayload.ToString().Length;
             
@@ -638,10 +638,10 @@ namespace CLSCLientLibrary
         }
 
         /// <summary>
-        /// Gets the transtion id.
+        /// Gets the transaction id.
         /// </summary>
-        /// <returns>Transtion id</returns>
-        private string GetTranstionId()
+        /// <returns>Transaction id</returns>
+        private string GetTransactionId()
         {
             // A new id per call, shared by all chunks of that call so the service can relate them.
             return Guid.NewGuid().ToString("D", System.Globalization.CultureInfo.InvariantCulture);
