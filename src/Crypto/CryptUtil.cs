@@ -23,13 +23,13 @@ namespace CLSCLientLibrary.Crypto
 
         public byte[] DecryptData(byte[] cipherText)
         {
-            return DecryptStringFromBytes(cipherText, Key, IV);
+            return DecryptData(cipherText, Key, IV);
         }
 
         /// <summary>
-        /// Returns raw decrypted bytes despite the name; callers decode them as UTF-8.
+        /// Returns raw decrypted bytes; callers decode them as UTF-8.
         /// </summary>
-        byte[] DecryptStringFromBytes(byte[] cipherText, byte[] Key, byte[] IV)
+        byte[] DecryptData(byte[] cipherText, byte[] Key, byte[] IV)
         {
             // Check arguments.
             if (cipherText == null || cipherText.Length <= 0)
