@@ -21,7 +21,7 @@ namespace CLSClientLibrary
             var customHeaderValue = m_configuration.Client.RequestHeaderValue;
             // Throws before sending when the key failed to decrypt or was empty, since
             // RequestHeaderValue is then empty.
-            if (string.IsNullOrEmpty(m_configuration.Client.RequestHeaderValue))
+            if (string.IsNullOrEmpty(customHeaderValue))
             {
                 throw new InvalidHeaderValueException(customHeader, string.Format("Invalid header value. Header name:{0}", customHeader));
             }

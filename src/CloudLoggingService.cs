@@ -613,7 +613,7 @@ namespace CLSCLientLibrary
             basicPayload.AppendFormat(KeyValueFormat, "token", m_token);          
             basicPayload.AppendFormat(KeyValueFormat, "tid", DoubleQuote + GetTransactionId() + DoubleQuote);
             
-            var valueLength = basicPayload.ToString().Length;
+            var valueLength = basicPayload.Length;
             
             foreach (KeyValuePair<string, string> item in basicLogData)
             {
@@ -624,7 +624,7 @@ namespace CLSCLientLibrary
                 if (valueLength + data.Length < MaxHttpLimitInBytes)
                 {
                     basicPayload.Append(data);
-                    valueLength = basicPayload.ToString().Length;
+                    valueLength = basicPayload.Length;
                 }
                 else
                 {
