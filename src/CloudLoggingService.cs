@@ -199,9 +199,9 @@ namespace CLSCLientLibrary
 
                 return response;
             }
-            catch(Exception we)
+            catch(Exception ex)
             {
-                var error = string.Format("Error sync- Payload upload. Details: {0}", we);
+                var error = string.Format("Error sync- Payload upload. Details: {0}", ex);
                 CLSLogger.LogErrorMessage(error);
                 // Anything not caught per chunk, such as a failure while building payloads, is
                 // logged and rethrown to the caller.
@@ -255,10 +255,10 @@ namespace CLSCLientLibrary
                 List<string> incrementalPayloadList = new List<string>();
                 string payload;
                 string basicPayload;
-                var incrementalPayloadListByClient = GetPayloads(scenario, message, type, basicLogData, additionalLogData, out basicPayload);
+                var allPayLoads = GetPayloads(scenario, message, type, basicLogData, additionalLogData, out basicPayload);
                 Status summaryStatus = Status.Succeeded;
                 // Counts outstanding chunks. The callback fires only when this reaches zero.
-                int pendingPayloadCount = incrementalPayloadListByClient.Count;
+                int pendingPayloadCount = allPayLoads.Count;
                 // Guards against reporting the result more than once from the completion callback.
                 int resultReported = 0;
                 StringBuilder fullPayloadBuilder = new StringBuilder();
@@ -268,7 +268,7 @@ namespace CLSCLientLibrary
 
                 CLSLogger.LogMessage(MessageType.Info, "Started Async- Payload upload");
 
-                foreach (var incrementalPayload in incrementalPayloadListByClient)
+                foreach (var incrementalPayload in allPayLoads)
                 {                    
                     CLSLogger.LogDebugMessage("Incremental Payload to be sent: {0}", GetUrlDecodedMessage(incrementalPayload));
                     payload = (basicPayload + incrementalPayload).Trim('&');
@@ -295,7 +295,7 @@ namespace CLSCLientLibrary
                                 {
                                     var finalPayload = GetUrlDecodedMessage(fullPayloadBuilder.ToString());                                    
                                     InvokeCallBack(summaryStatus, finalPayload, callBack);
-                                    CLSLogger.LogMessage(MessageType.Info, "Completed Async - Payload upload. Status : {0}. Payload Count : {1}", summaryStatus, incrementalPayloadListByClient.Count);
+                                    CLSLogger.LogMessage(MessageType.Info, "Completed Async - Payload upload. Status : {0}. Payload Count : {1}", summaryStatus, allPayLoads.Count);
                                 }
                             }
                         }));
@@ -326,9 +326,9 @@ namespace CLSCLientLibrary
                     }
                 }
             }
-            catch (Exception we)
+            catch (Exception ex)
             {
-                var error = string.Format("Error Async- Payload upload. Details: {0}", we);
+                var error = string.Format("Error Async- Payload upload. Details: {0}", ex);
                 CLSLogger.LogErrorMessage(error);
                 throw;
             }
